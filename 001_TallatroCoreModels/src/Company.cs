@@ -1,0 +1,7 @@
+namespace Tallatro.Core.Models;
+
+public class Company
+{
+    public int Id { get; set; }
+    public string Name { get; set; } = "";
+}

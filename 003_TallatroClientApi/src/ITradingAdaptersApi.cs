@@ -1,0 +1,10 @@
+using Refit;
+using Tallatro.Shared.DTOs.Trading;
+
+namespace Tallatro.Client.Api;
+
+public interface ITradingAdaptersApi
+{
+    [Get("/")]
+    Task<List<TradingAdapterDto>> GetAllAsync();
+}

@@ -1,0 +1,5 @@
+namespace Tallatro.Shared.DTOs.Securities.Import;
+
+public class ImportSecuritiesRequest
+{
+}

@@ -1,0 +1,3 @@
+namespace Tallatro.Shared.Queries;
+
+public record EventsQuery : PageQuery;

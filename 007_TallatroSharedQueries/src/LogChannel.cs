@@ -1,0 +1,5 @@
+namespace Tallatro.Shared.Logging;
+
+public enum LogChannel
+{
+}
