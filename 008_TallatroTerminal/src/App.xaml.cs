@@ -280,7 +280,7 @@ public partial class App : System.Windows.Application
             .AddApiClient<IAuthApi>(ApiRoute.Auth, authRequired: false)
             .AddApiClient<IUsersApi>(ApiRoute.Users)
             .AddApiClient<ITradingAdaptersApi>(ApiRoute.TradingAdapters)
-            .AddApiClient<IConnectorCredentialsApi>(ApiRoute.Credentials)
+            .AddApiClient<IConnectorCredentialsApi>(ApiRoute.ConnectorCredentials)
             .AddApiClient<ISecuritiesApi>(ApiRoute.Securities)
 
             // Биржевые коннекторы

@@ -67,8 +67,8 @@ public sealed class AppearanceViewModel : ObservableObject, IHasPageTitle
     public bool IsDark
     {
         get => _selectedBase == ThemeBase.Dark;
-        // Clearing the flag always selects Light4K, never any other light base.
-        set => SelectedBase = value ? ThemeBase.Dark : ThemeBase.Light4K;
+        // Clearing the flag selects the Light base.
+        set => SelectedBase = value ? ThemeBase.Dark : ThemeBase.Light;
     }
 
     public RelayCommand ToggleBaseCommand { get; }

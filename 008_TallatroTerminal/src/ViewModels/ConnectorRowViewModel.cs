@@ -65,7 +65,7 @@ public sealed class ConnectorRowViewModel : ObservableObject
     /// Connecting and Reconnecting count as neither connected nor disconnected. During Reconnecting
     /// all three flags are false.
     /// </summary>
-    public bool IsDisconnected => _status.State is ConnectionState.Disabled or ConnectionState.Error or ConnectionState.NotConfigured;
+    public bool IsDisconnected => _status.State is ConnectionState.Disconnected or ConnectionState.Disabled or ConnectionState.Error or ConnectionState.NotConfigured;
     public bool IsConnecting   => _status.State == ConnectionState.Connecting;
 
     private static string StepColor(bool? ok) => ok switch

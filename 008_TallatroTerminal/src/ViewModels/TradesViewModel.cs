@@ -142,8 +142,8 @@ public sealed class TradesViewModel : TabViewModelBase
             if (!GlobalFilter.Matches(t.Ticker, t.AccountId, t.ShortName)) continue;
             if ( t.IsBuy  &&  !_showBuys)  continue;
             if (!t.IsBuy  &&  !_showSells)  continue;
-            if (_showMakersOnly  &&   t.IsMaker)  continue;
-            if (_showTakersOnly  &&  !t.IsMaker)  continue;
+            if (_showMakersOnly  &&  !t.IsMaker)  continue;
+            if (_showTakersOnly  &&   t.IsMaker)  continue;
             FilteredTrades.Add(t);
         }
 
@@ -156,8 +156,8 @@ public sealed class TradesViewModel : TabViewModelBase
         TotalCount  = FilteredTrades.Count;
         BuyCount    = FilteredTrades.Count(t =>  t.IsBuy);
         SellCount   = FilteredTrades.Count(t => !t.IsBuy);
-        MakerCount  = FilteredTrades.Count(t => !t.IsMaker);
-        TakerCount  = FilteredTrades.Count(t =>  t.IsMaker);
+        MakerCount  = FilteredTrades.Count(t =>  t.IsMaker);
+        TakerCount  = FilteredTrades.Count(t => !t.IsMaker);
         TotalVolume = FilteredTrades.Sum(t => t.Value);
     }
 }

@@ -14,6 +14,9 @@ public interface IUserPrefs
     /// <summary>Состояния коннекторов: Id -> IsEnabled.</summary>
     Dictionary<int, bool> ConnectorStates { get; set; }
 
+    /// <summary>Сохранённая тема; null — тема по умолчанию.</summary>
+    TallatroTheme? Theme { get; set; }
+
     /// <summary>Принудительная запись на диск. Обычно вызывается перед выходом из приложения.</summary>
     void Save();
 }

@@ -4,7 +4,7 @@ namespace Tallatro.WpfUI.Infrastructure.Dialogs;
 
 /// <summary>
 /// Сервис модальных подтверждений — замена MessageBox.
-/// Реализация показывает Wpf.Ui ContentDialog с двумя кнопками (Да/Отмена).
+/// Реализация показывает модальное окно с двумя кнопками (Да/Отмена).
 /// </summary>
 public interface IConfirmService
 {

@@ -31,7 +31,7 @@ public partial class AuthWindow : Wpf.Ui.Controls.FluentWindow
         RegPasswordBox.PasswordChanged += (_, _) => vm.RegPassword = RegPasswordBox.Password;
         RegRepeatPasswordBox.PasswordChanged += (_, _) => vm.RepeatPassword = RegRepeatPasswordBox.Password;
 
-        vm.LoginSucceeded += () =>
+        Action onSucceeded = () =>
         {
             // Set before Close(), because OnClosing runs during Close() and would otherwise shut
             // the app down.
@@ -39,6 +39,10 @@ public partial class AuthWindow : Wpf.Ui.Controls.FluentWindow
             DialogResult = true;
             Close();
         };
+        vm.LoginSucceeded += onSucceeded;
+        // The view model outlives the window (sign-in again after logout), so a closed window
+        // must not stay subscribed.
+        Closed += (_, _) => vm.LoginSucceeded -= onSucceeded;
     }
 
     protected override void OnClosing(CancelEventArgs e)
