@@ -13,6 +13,8 @@ public static class ServiceCollectionExtensions
     {
         // Singletons: the manager owns its connectors for the whole app lifetime, so all consumers
         // share one registry.
+        // The factory and the manager take loggers, so logging is registered here too.
+        services.AddLogging();
         services.AddSingleton<IConnectorFactory, ConnectorFactory>();
         services.AddSingleton<IConnectorManager, ConnectorManager>();
         // Registered as a concrete type; it needs IConnectorCredentialsApi and

@@ -13,7 +13,7 @@ namespace Tallatro.Tests;
 [Collection(ServerStandIn.Name)]
 public class ConnectorServicesTests(ServerStandIn server)
 {
-    private ServiceProvider Services() => server.BuildServices(s => s.AddLogging().AddTallatroConnectors());
+    private ServiceProvider Services() => server.BuildServices(s => s.AddTallatroConnectors());
 
     [Fact]
     public async Task Binance_RightKeyGivesBalancesAsFunds_WrongSecretGivesError()

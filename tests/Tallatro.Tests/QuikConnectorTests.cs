@@ -145,7 +145,7 @@ public class ConnectorFactoryAndCommissionTests
 internal static class ConnectorServices
 {
     public static ServiceProvider Build() =>
-        new ServiceCollection().AddLogging().AddTallatroConnectors().BuildServiceProvider();
+        new ServiceCollection().AddTallatroConnectors().BuildServiceProvider();
 
     public static async Task Until(Func<bool> condition, int seconds = 10)
     {

@@ -74,7 +74,7 @@ public sealed class AuthService(IAuthApi api, ITokenStore tokenStore, IOptions<A
     /// <summary>
     /// The JWT payload, read without checking the signature; null for anything not JWT-shaped.
     /// </summary>
-    private static JsonElement? ReadPayload(string? jwt)
+    public static JsonElement? ReadPayload(string? jwt)
     {
         var parts = jwt?.Split('.');
         if (parts is not { Length: 3 }) return null;

@@ -1,7 +1,5 @@
 using System.Net;
 using System.Net.Http;
-using System.Text;
-using System.Text.Json;
 using Refit;
 using Tallatro.Client.Api;
 using Tallatro.Client.Auth;
@@ -77,19 +75,7 @@ public sealed class ProfileViewModel : ObservableObject, IHasPageTitle
         }
     }
 
-    /// <summary>A string claim of the JWT payload, read without checking the signature.</summary>
+    /// <summary>A claim of the JWT payload, read without checking the signature.</summary>
     private static string? ReadClaim(string? jwt, string name)
-    {
-        var parts = jwt?.Split('.');
-        if (parts is not { Length: 3 }) return null;
-        try
-        {
-            var payload = parts[1].Replace('-', '+').Replace('_', '/');
-            payload = payload.PadRight(payload.Length + (4 - payload.Length % 4) % 4, '=');
-            var root = JsonDocument.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(payload))).RootElement;
-            return root.TryGetProperty(name, out var v) ? v.ToString() : null;
-        }
-        catch (FormatException) { return null; }
-        catch (JsonException) { return null; }
-    }
+        => AuthService.ReadPayload(jwt) is { } payload && payload.TryGetProperty(name, out var v) ? v.ToString() : null;
 }
