@@ -72,7 +72,8 @@ public sealed class ConnectorManager : IConnectorManager, IAsyncDisposable
         foreach (var config in configs)
         {
             // All configs are registered first, so connectors without AutoConnect still appear in
-            // Statuses.
+            // Statuses. An older connector with the same Id is removed, so it stops raising events.
+            await RemoveAsync(config.Id, ct);
             CreateAndRegister(config);
             if (config.AutoConnect) autoConnect.Add(config);
         }

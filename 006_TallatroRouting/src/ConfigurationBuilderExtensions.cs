@@ -36,7 +36,7 @@ public static class ConfigurationBuilderExtensions
                 $"Available resources:\n- {string.Join("\n- ", names)}");
         }
 
-        var stream = asm.GetManifestResourceStream(resourceName) ??
+        using var stream = asm.GetManifestResourceStream(resourceName) ??
                      throw new InvalidOperationException($"Resource stream for '{resourceName}' is null.");
 
         // The resource is copied into memory and rewound, because the JSON provider reads the

@@ -362,9 +362,10 @@ public static class Updater
         win.SetVersion(newVersion.ToString());
         win.Show();
 
-        // Progress callbacks update the window. If the download throws, the exception reaches the
-        // caller's catch, and start-up continues with this window still open.
-        await mgr.DownloadUpdatesAsync(update, p => win.SetProgress(p));
+        // Progress callbacks update the window. If the download throws, the window is closed and
+        // the exception reaches the caller's catch, and start-up continues.
+        try { await mgr.DownloadUpdatesAsync(update, p => win.SetProgress(p)); }
+        catch { win.Close(); throw; }
         mgr.ApplyUpdatesAndRestart(update);
 
         return true;

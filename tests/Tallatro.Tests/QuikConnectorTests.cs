@@ -67,12 +67,14 @@ public class QuikConnectorTests : IAsyncLifetime
         var byTicker = trades.ToDictionary(t => t.Ticker);
         Assert.Equal((TradeDirection.Buy, 250m, 7.725m, false),
             (byTicker["SBER"].Direction, byTicker["SBER"].Price, byTicker["SBER"].Commission, byTicker["SBER"].IsMaker));
-        Assert.Equal(("10001", TradeDirection.Sell, 0.20m, true),
-            (byTicker["BRN6"].AccountId, byTicker["BRN6"].Direction, byTicker["BRN6"].Commission, byTicker["BRN6"].IsMaker));
+        // The reported price, not value over quantity; exchange (Moscow) time as UTC.
+        Assert.Equal(("10001", TradeDirection.Sell, 70.5m, 0.20m, true, new DateTime(2026, 12, 11, 8, 0, 5, DateTimeKind.Utc)),
+            (byTicker["BRN6"].AccountId, byTicker["BRN6"].Direction, byTicker["BRN6"].Price, byTicker["BRN6"].Commission,
+             byTicker["BRN6"].IsMaker, byTicker["BRN6"].Time));
 
         // A replayed trade is dropped, a new one arrives.
         await _quik.PushAsync("""{"event":"OnTrade","data":{"TradeNum":1001,"SecCode":"SBER","ClassCode":"TQBR","ClientCode":"10001","Quantity":100,"Value":25000,"Flags":64}}""");
-        await _quik.PushAsync("""{"event":"OnTrade","data":{"TradeNum":1003,"SecCode":"GAZP","ClassCode":"TQBR","ClientCode":"10001","Quantity":10,"Value":1500,"Flags":4}}""");
+        await _quik.PushAsync("""{"event":"OnTrade","data":{"TradeNum":1003,"SecCode":"GAZP","ClassCode":"TQBR","ClientCode":"10001","Price":150,"Quantity":10,"Value":1500,"Flags":4,"QuikDateTime":{"Year":2026,"Month":12,"Day":11,"Hour":12,"Min":0,"Sec":0}}}""");
         await ConnectorServices.Until(() => trades.Count == 3);
         Assert.Equal(["SBER", "BRN6", "GAZP"], trades.Select(t => t.Ticker));
         Assert.Equal((150m, TradeDirection.Sell), (trades.Last().Price, trades.Last().Direction));
@@ -96,6 +98,11 @@ public class QuikConnectorTests : IAsyncLifetime
         probe.Stop();
 
         await Manager.AddOrUpdateAsync(new ConnectorConfig { Id = 2, DisplayName = "QUIK", Type = ConnectorType.Quik, Port = port });
+        // A token cancelled before the connect starts leaves the connector free for the next attempt.
+        var states = new ConcurrentQueue<ConnectionState>();
+        Manager.StatusChanged += (_, s) => states.Enqueue(s.State);
+        await Manager.ConnectAsync(2, new CancellationToken(true));
+        await ConnectorServices.Until(() => states.Contains(ConnectionState.Disconnected));
         await Manager.ConnectAsync(2);
         await ConnectorServices.Until(() => Manager.Statuses[0].State == ConnectionState.Error);
 

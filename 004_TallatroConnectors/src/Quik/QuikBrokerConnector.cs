@@ -4,6 +4,7 @@ using QuikSharp.DataStructures;
 using QuikSharp.DataStructures.Transaction;
 using Tallatro.Connectors.Abstractions;
 using Tallatro.Shared.Models;
+using System.Collections.Concurrent;
 using System.Globalization;
 
 namespace Tallatro.Connectors.Quik
@@ -15,7 +16,7 @@ namespace Tallatro.Connectors.Quik
         private int Port => Config.Port ?? 34130;
         private readonly HashSet<string> _publishedTradeIds = new();
         private readonly HashSet<string> _knownPositionKeys = new();
-        private readonly Dictionary<string, string> _futAccountToClient = new(StringComparer.OrdinalIgnoreCase);
+        private readonly ConcurrentDictionary<string, string> _futAccountToClient = new(StringComparer.OrdinalIgnoreCase);
         private static readonly string[] EquityClasses = ["TQBR", "TQOB", "TQCB", "TQTF", "TQIF", "TQOD", "FQBR", "EQOB", "EQRP"];
         public QuikBrokerConnector(ConnectorConfig config,
             Microsoft.Extensions.Logging.ILogger<QuikBrokerConnector> logger)
@@ -29,10 +30,11 @@ namespace Tallatro.Connectors.Quik
             SetState(ConnectionState.Connecting);
             LastError = null;
             // Connecting runs in the background and the method returns at once; callers observe
-            // the result only through State and LastError. The token only prevents the task from
-            // starting, it does not cancel a connect in progress.
+            // the result only through State and LastError. A token cancelled before the task runs
+            // returns the state to Disconnected; it does not cancel a connect in progress.
             _ = Task.Run(async () =>
             {
+                if (ct.IsCancellationRequested) { SetState(ConnectionState.Disconnected); return; }
                 try
                 {
                     // A previous instance is unsubscribed and stopped before a new one is created,
@@ -67,7 +69,7 @@ namespace Tallatro.Connectors.Quik
                     LastError = "Таймаут — проверьте что QUIK запущен и Lua-скрипт включён"; SetState(ConnectionState.Error);
                 }
                 catch (Exception ex) { LastError = ex.Message; SetState(ConnectionState.Error); Logger.LogError(ex, "[{Name}] Ошибка подключения", Config.DisplayName); }
-            }, ct);
+            });
             return Task.CompletedTask;
         }
         private async Task LoadMoneyLimitsExAsync()
@@ -249,8 +251,8 @@ namespace Tallatro.Connectors.Quik
                 });
             }
             // The known set is replaced, not merged, so a position that vanished is zeroed only
-            // once. A load that fails returns an empty set, which zeroes every previously known
-            // position of that kind.
+            // once. A load that fails returns the previously known keys, so an error zeroes no
+            // position.
             _knownPositionKeys.Clear();
             _knownPositionKeys.UnionWith(current);
         }
@@ -301,6 +303,7 @@ namespace Tallatro.Connectors.Quik
             catch (Exception ex)
             {
                 Logger.LogWarning(ex, "[{Name}] Не удалось загрузить depo-лимиты", Config.DisplayName);
+                keys.UnionWith(_knownPositionKeys);
             }
             return keys;
         }
@@ -341,6 +344,7 @@ namespace Tallatro.Connectors.Quik
             catch (Exception ex)
             {
                 Logger.LogWarning(ex, "[{Name}] Не удалось загрузить фьючерсные позиции", Config.DisplayName);
+                keys.UnionWith(_knownPositionKeys);
             }
             return keys;
         }
@@ -491,18 +495,18 @@ namespace Tallatro.Connectors.Quik
                 var quikTradeId = trade.TradeNum.ToString();
                 // Trade ids are kept for the life of the connector and never cleared, so a trade
                 // replayed by LoadHistoricalTradesAsync after a reconnect, or delivered both by
-                // history and by the live OnTrade event, is published only once.
-                if (!_publishedTradeIds.Add(quikTradeId)) return;
+                // history and by the live OnTrade event, is published only once. History and live
+                // events run on different threads, so the set is locked.
+                lock (_publishedTradeIds) { if (!_publishedTradeIds.Add(quikTradeId)) return; }
                 var secCode = trade.SecCode ?? string.Empty;
                 var classCode = trade.ClassCode ?? string.Empty;
                 var value = (decimal)trade.Value;
                 var off = (decimal)trade.Quantity;
                 var flags = (long)(int)trade.Flags;
                 var mine = (decimal)trade.BrokerComission;
-                // Price is derived from value over quantity rather than taken from the trade row;
-                // for example value 15000 and quantity 100 give 150. A zero quantity falls back to
-                // the reported price to avoid dividing by zero.
-                var price = off > 0 ? value / off : (decimal)trade.Price;
+                // Value over quantity is not the price for lots above one, futures or bonds, so the
+                // reported price is taken.
+                var price = (decimal)trade.Price;
                 var comm = MoexCommissionCalculator.Calculate(classCode, secCode, value, off, flags, mine);
                 // Futures trades can carry only the trading account, so the client code is
                 // preferred, and the account is then mapped back to its client code through the
@@ -525,7 +529,8 @@ namespace Tallatro.Connectors.Quik
                     Value = value,
                     Commission = comm,
                     IsMaker = MoexCommissionCalculator.IsMaker(flags),
-                    Time = DateTime.UtcNow,
+                    // QUIK reports exchange (Moscow, UTC+3) time.
+                    Time = new DateTimeOffset((DateTime)trade.QuikDateTime, TimeSpan.FromHours(3)).UtcDateTime,
                     ConnectorId = Config.Id,
                     ConnectorName = Config.DisplayName,
                 });

@@ -30,9 +30,9 @@ public sealed class RealtimeClient : IRealtimeClient
 
     public async Task StartAsync(Uri hubUri)
     {
-        // A connection in the disconnected state is replaced by a new one without being disposed
-        // first.
+        // A connection in the disconnected state is disposed and replaced by a new one.
         if (_hub is not null && _hub.State != HubConnectionState.Disconnected) return;
+        if (_hub is not null) await _hub.DisposeAsync();
 
         _hub = new HubConnectionBuilder()
             .WithUrl(hubUri, options =>

@@ -111,8 +111,8 @@ public sealed class FifoLeg
             }
             else if (CurrentQty == 0)
             {
-                _buyCost = 0m;
-                _buyQty  = 0m;
+                _sellCost = 0m;
+                _sellQty  = 0m;
             }
         }
         else // Sell

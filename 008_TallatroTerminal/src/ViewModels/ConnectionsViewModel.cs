@@ -126,7 +126,10 @@ public sealed class ConnectionsViewModel : ObservableObject, IHasPageTitle
                     AvailableAdapters.Add(new AdapterOption(a.Id, a.Name, a.AdapterType));
             });
         }
-        catch { }
+        catch (Exception ex)
+        {
+            await _alert.ErrorAsync("Ошибка загрузки адаптеров", ex.Message);
+        }
     }
 
     private async Task SaveNewConnectorAsync()

@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using ObservableObject = Tallatro.WpfUI.Infrastructure.ObservableObject;
 using IHasPageTitle = Tallatro.WpfUI.Infrastructure.IHasPageTitle;
 using Tallatro.Client.Api;
@@ -33,7 +34,8 @@ public abstract class TabViewModelBase : ObservableObject, IHasPageTitle
 
     // ── Справочник: тикер → ShortName ────────────────────────────────────────
 
-    private readonly Dictionary<string, string> _shortNames = new(StringComparer.OrdinalIgnoreCase);
+    // Read on connector threads while it is filled, so the lookup is concurrent.
+    private readonly ConcurrentDictionary<string, string> _shortNames = new(StringComparer.OrdinalIgnoreCase);
 
     /// <summary>
     /// Прочитать ShortName из справочника; если записи нет — пустую строку.
