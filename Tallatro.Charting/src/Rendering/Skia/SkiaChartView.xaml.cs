@@ -25,8 +25,7 @@ public partial class SkiaChartView : UserControl
         var canvas = e.Surface.Canvas;
         canvas.Clear(SKColors.Transparent);
 
-        var axisPaint = new SKPaint { Color = SKColors.Gray, IsAntialias = true, StrokeWidth = 1 };
-        using var _ = axisPaint;
+        using var axisPaint = new SKPaint { Color = SKColors.Gray, IsAntialias = true, StrokeWidth = 1 };
 
         // Simple X/Y axes bottom-left
         canvas.DrawLine(40, e.Info.Height - 20, e.Info.Width, e.Info.Height - 20, axisPaint);
@@ -72,8 +71,7 @@ public partial class SkiaChartView : UserControl
 
     private void DrawLineSeries(SKCanvas canvas, SKImageInfo info, LineSeries series)
     {
-        var paint = new SKPaint { Style = SKPaintStyle.Stroke, StrokeWidth = 1.5f, IsAntialias = true };
-        using var _ = paint;
+        using var paint = new SKPaint { Style = SKPaintStyle.Stroke, StrokeWidth = 1.5f, IsAntialias = true };
 
         using var path = new SKPath();
         var pts = series.TypedPoints;
@@ -101,9 +99,8 @@ public partial class SkiaChartView : UserControl
         // 660 px wide with 5 candles gives (660-60)/10 = 60 px.
         int width = System.Math.Max(1, (info.Width - 60) / System.Math.Max(10, candles.Count));
 
-        var up = new SKPaint { Color = SKColors.ForestGreen, IsAntialias = true, StrokeWidth = 1 };
-        var down = new SKPaint { Color = SKColors.IndianRed, IsAntialias = true, StrokeWidth = 1 };
-        using var _u = up; using var _d = down;
+        using var up = new SKPaint { Color = SKColors.ForestGreen, IsAntialias = true, StrokeWidth = 1 };
+        using var down = new SKPaint { Color = SKColors.IndianRed, IsAntialias = true, StrokeWidth = 1 };
 
         for (int i = 0; i < candles.Count; i++)
         {
