@@ -80,7 +80,7 @@ public static class MoexCommissionCalculator
         decimal broker = valueRub * EquityBrokerRate;
         decimal total = exchange + broker;
         // MOEX minimum: 0.01 RUB (in practice brokers round up to 0.01)
-        return total > 0 ? Math.Max(total, 0.01m) : 0m;
+        return total > 0 ? Math.Max(total, MinCommission) : 0m;
     }
 
     public static decimal CalculateFutures(string ticker, decimal valueRub, decimal qty, long tradeFlags)
@@ -107,19 +107,17 @@ public static class MoexCommissionCalculator
             t.StartsWith("GD") || t.StartsWith("SV") || t.StartsWith("CU") ||
             t.StartsWith("PT") || t.StartsWith("PD") || t.StartsWith("SH") || t.StartsWith("WH"))
             return FutCommodity;                        // 0.0132% — commodity
-        // Rates below are derived from FutCommodity: /2 gives 0.000066, ×7/20 gives 0.0000462,
-        // ×5/4 gives 0.000165 and ×3/2 gives 0.000198.
         if (t.StartsWith("MX") || t.StartsWith("RI") || t.StartsWith("RV"))
-            return FutCommodity / 2;                    // 0.0066% — index
+            return FutIndex;                            // 0.0066% — index
         if (t.StartsWith("BC"))
-            return FutCommodity / 2;                    // 0.0066% — index
+            return FutIndex;                            // 0.0066% — index
         // Checking for "SI" comes after the commodity prefixes. No earlier prefix overlaps it, so
         // the order of the groups only matters if a new prefix shares leading letters with
         // another.
         if (t.StartsWith("SI") || t.StartsWith("EU") || t.StartsWith("CN") || t.StartsWith("GB") || t.StartsWith("HK"))
-            return FutCommodity * 7 / 20;               // 0.00462% — currency
+            return FutCurrency;                         // 0.00462% — currency
         if (t.StartsWith("OFZ") || t.StartsWith("RF"))
-            return FutCommodity * 5 / 4;                // 0.0165% — interest rate
+            return FutInterest;                         // 0.0165% — interest rate
         // Equity futures
         if (t.StartsWith("SR") || t.StartsWith("GZ") || t.StartsWith("LK") ||
             t.StartsWith("GK") || t.StartsWith("RN") || t.StartsWith("YN") ||
@@ -129,7 +127,7 @@ public static class MoexCommissionCalculator
             t.StartsWith("CH") || t.StartsWith("FE") || t.StartsWith("TN") ||
             t.StartsWith("SN") || t.StartsWith("BS") || t.StartsWith("OZ") ||
             t.StartsWith("SM") || t.StartsWith("PI"))
-            return FutCommodity * 3 / 2;               // 0.0198% — equity/stock
+            return FutEquity;                           // 0.0198% — equity/stock
         // Any unmatched ticker falls back to the commodity rate.
         return FutCommodity; // default
     }

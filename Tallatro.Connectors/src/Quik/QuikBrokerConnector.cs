@@ -153,15 +153,15 @@ namespace Tallatro.Connectors.Quik
                         // Kind 0 gives the cash portfolio; the second call with kind 1 is made
                         // only to read is_futures, the futures trading account tied to this
                         // client.
-                        var batch = await _quik.Trading.GetPortfolioInfoEx(firm, client, 0);
-                        if (batch is null) continue;
+                        var portfolio = await _quik.Trading.GetPortfolioInfoEx(firm, client, 0);
+                        if (portfolio is null) continue;
                         PublishPortfolio(new BrokerPortfolio
                         {
                             AccountId = client,
                             FirmId = firm,
-                            InAssets = ParseDouble(batch.InAssets),
-                            CurrentAssets = ParseDouble(batch.AllAssets),
-                            ProfitLoss = ParseDouble(batch.ProfitLoss),
+                            InAssets = ParseDecimal(portfolio.InAssets),
+                            CurrentAssets = ParseDecimal(portfolio.AllAssets),
+                            ProfitLoss = ParseDecimal(portfolio.ProfitLoss),
                             ConnectorId = Config.Id,
                             ConnectorName = Config.DisplayName,
                             UpdatedAt = DateTime.UtcNow,
@@ -198,7 +198,7 @@ namespace Tallatro.Connectors.Quik
         /// Accepts values with space thousand separators and comma decimals, for example "1 234,5"
         /// parses as 1234.5. Anything unparsable, including null, becomes 0.
         /// </summary>
-        private static decimal ParseDouble(object? value)
+        private static decimal ParseDecimal(object? value)
         {
             if (value == null) return 0m;
             var s = value.ToString()?.Replace(" ", "").Replace(",", ".") ?? "0";
@@ -501,13 +501,13 @@ namespace Tallatro.Connectors.Quik
                 var secCode = trade.SecCode ?? string.Empty;
                 var classCode = trade.ClassCode ?? string.Empty;
                 var value = (decimal)trade.Value;
-                var off = (decimal)trade.Quantity;
-                var flags = (long)(int)trade.Flags;
-                var mine = (decimal)trade.BrokerComission;
+                var qty = (decimal)trade.Quantity;
+                var flags = (long)trade.Flags;
+                var brokerCommission = (decimal)trade.BrokerComission;
                 // Value over quantity is not the price for lots above one, futures or bonds, so the
                 // reported price is taken.
                 var price = (decimal)trade.Price;
-                var comm = MoexCommissionCalculator.Calculate(classCode, secCode, value, off, flags, mine);
+                var comm = MoexCommissionCalculator.Calculate(classCode, secCode, value, qty, flags, brokerCommission);
                 // Futures trades can carry only the trading account, so the client code is
                 // preferred, and the account is then mapped back to its client code through the
                 // table filled by LoadPortfoliosAsync. An unmapped account is published as
@@ -525,7 +525,7 @@ namespace Tallatro.Connectors.Quik
                     Direction = trade.Flags.HasFlag(OrderTradeFlags.IsSell)
                         ? TradeDirection.Sell : TradeDirection.Buy,
                     Price = price,
-                    Quantity = off,
+                    Quantity = qty,
                     Value = value,
                     Commission = comm,
                     IsMaker = MoexCommissionCalculator.IsMaker(flags),
