@@ -100,11 +100,11 @@ public sealed class MainViewModel : TopBarViewModelBase
             ActivateTab(tab);
         });
 
-        AddMenuGroup("Файл", MI.Item("Выход из приложения", OnExitRequested, "ArrowExit20"));
-        AddMenuGroup("Окна", MI.Item("Активы", GoToHome, "ArrowSwap24"));
-        AddMenuGroup("Настройки", MI.Item("Подключения", () => NavigateTo<ConnectionsViewModel>(), "PlugConnected24"),
-                                  MI.Sep("Внешний вид", () => NavigateTo<AppearanceViewModel>(), "PaintBrush24"));
-        AddMenuGroup("Справка", MI.Item("Что нового?", OnWhatsNew, "Info24"));
+        AddMenuGroup("Файл", MenuEntry.Item("Выход из приложения", OnExitRequested, "ArrowExit20"));
+        AddMenuGroup("Окна", MenuEntry.Item("Активы", GoToHome, "ArrowSwap24"));
+        AddMenuGroup("Настройки", MenuEntry.Item("Подключения", () => NavigateTo<ConnectionsViewModel>(), "PlugConnected24"),
+                                  MenuEntry.Sep("Внешний вид", () => NavigateTo<AppearanceViewModel>(), "PaintBrush24"));
+        AddMenuGroup("Справка", MenuEntry.Item("Что нового?", OnWhatsNew, "Info24"));
 
         // Navigation from menus changes the current view without going through ActivateTab, so
         // visibility is re-raised here.

@@ -36,7 +36,7 @@ public abstract class TopBarViewModelBase : ObservableObject
     public RelayCommand LogoutCommand { get; }
     public RelayCommand ToggleThemeCommand { get; }
 
-    protected void AddMenuGroup(string header, params MI[] items) => MenuGroups.Add(new MenuGroup(header, items));
+    protected void AddMenuGroup(string header, params MenuEntry[] items) => MenuGroups.Add(new MenuGroup(header, items));
 
     protected void NavigateTo<TViewModel>() where TViewModel : class => _nav.NavigateTo<TViewModel>();
 
@@ -47,15 +47,15 @@ public abstract class TopBarViewModelBase : ObservableObject
     protected abstract void OnLogoutRequested();
 }
 
-public sealed record MenuGroup(string Header, IReadOnlyList<MI> Items);
+public sealed record MenuGroup(string Header, IReadOnlyList<MenuEntry> Items);
 
 /// <summary>
 /// Menu item: header, command and a Fluent icon name; <see cref="SeparatorBefore"/> marks an item
 /// drawn after a separator line.
 /// </summary>
-public sealed record MI(string Header, RelayCommand Command, string Icon, bool SeparatorBefore)
+public sealed record MenuEntry(string Header, RelayCommand Command, string Icon, bool SeparatorBefore)
 {
-    public static MI Item(string header, Action action, string icon) => new(header, new RelayCommand(action), icon, false);
+    public static MenuEntry Item(string header, Action action, string icon) => new(header, new RelayCommand(action), icon, false);
 
-    public static MI Sep(string header, Action action, string icon) => new(header, new RelayCommand(action), icon, true);
+    public static MenuEntry Sep(string header, Action action, string icon) => new(header, new RelayCommand(action), icon, true);
 }
