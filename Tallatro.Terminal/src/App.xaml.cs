@@ -115,10 +115,10 @@ public partial class App : System.Windows.Application
         IAuthService authService;
         try
         {
-            var tokenStore2 = ServiceProvider.GetRequiredService<ITokenStore>();
+            var tokenStore = ServiceProvider.GetRequiredService<ITokenStore>();
             // The token must be loaded before IAuthService is used, otherwise IsTokenValid reports
             // the empty pre-load state.
-            await tokenStore2.LoadAsync();
+            await tokenStore.LoadAsync();
             authService = ServiceProvider.GetRequiredService<IAuthService>();
         }
         catch (Exception ex)

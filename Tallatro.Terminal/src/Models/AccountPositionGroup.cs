@@ -77,7 +77,7 @@ public sealed class AccountPositionGroup : INotifyPropertyChanged
     public string TotalPnLColor           => PnlColor(_totalPnL);
 
     private static string PnlColor(decimal v) =>
-        v > 0 ? "#30D97A" : v < 0 ? "#F45151" : "#8E9BB5";
+        v > 0 ? Pnl.Positive : v < 0 ? Pnl.Negative : Pnl.Neutral;
 
     /// <summary>
     /// Totals do not update on their own. Call this after Items change or after any item's figures

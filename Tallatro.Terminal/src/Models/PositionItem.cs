@@ -135,8 +135,8 @@ public sealed class PositionItem : INotifyPropertyChanged
     public string TotalPnLColor      => PnlColor(_totalPnL);
 
     private static string PnlColor(decimal v) =>
-        v > 0 ? "#30D97A" :
-        v < 0 ? "#F45151" : "#8E9BB5";
+        v > 0 ? Pnl.Positive :
+        v < 0 ? Pnl.Negative : Pnl.Neutral;
 
     // Для расчёта ср. цены (накопительные)
     public decimal TotalBuyCost  { get; set; }

@@ -164,16 +164,16 @@ public sealed class PortfolioViewModel : TabViewModelBase
         // The unrealized key is "account:ticker", with an empty account mapped to UnknownAccount.
         // ComputeAccountPnL finds these entries by the same "account:" prefix, so both must build
         // the account part the same way.
-        var accountKey = $"{(string.IsNullOrEmpty(pos.AccountId) ? UnknownAccount : pos.AccountId)}:{pos.Ticker}";
+        var unrealizedKey = $"{(string.IsNullOrEmpty(pos.AccountId) ? UnknownAccount : pos.AccountId)}:{pos.Ticker}";
         var unrealized = PnlMath.Unrealized(pos);
 
         if (pos.Quantity == 0)
         {
-            _unrealizedByKey.Remove(accountKey);
+            _unrealizedByKey.Remove(unrealizedKey);
         }
         else
         {
-            _unrealizedByKey[accountKey] = unrealized;
+            _unrealizedByKey[unrealizedKey] = unrealized;
         }
 
         // Position rows are keyed by AccountId as received plus ticker, without the UnknownAccount

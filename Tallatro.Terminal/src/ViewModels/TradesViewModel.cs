@@ -111,7 +111,7 @@ public sealed class TradesViewModel : TabViewModelBase
     }
 
     /// <summary>Публичный метод для пересчёта фильтра.</summary>
-    public void RefreshFilterPublic() => RefreshView();
+    public void RefreshFilter() => RefreshView();
 
     private void OnTradeReceived(object? sender, BrokerTrade trade)
     {

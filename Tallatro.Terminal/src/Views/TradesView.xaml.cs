@@ -13,7 +13,7 @@ public partial class TradesView : UserControl
         Loaded += (_, _) =>
         {
             if (DataContext is TradesViewModel vm)
-                vm.RefreshFilterPublic();
+                vm.RefreshFilter();
         };
     }
 }
