@@ -72,12 +72,9 @@ public sealed class AccountPositionGroup : INotifyPropertyChanged
     public string TotalUnrealizedPnLDisplay => _totalUnrealizedPnL.ToString("+0.##;-0.##;0");
     public string TotalPnLDisplay           => _totalPnL.ToString("+0.##;-0.##;0");
 
-    public string TotalRealizedPnLColor   => PnlColor(_totalRealizedPnL);
-    public string TotalUnrealizedPnLColor => PnlColor(_totalUnrealizedPnL);
-    public string TotalPnLColor           => PnlColor(_totalPnL);
-
-    private static string PnlColor(decimal v) =>
-        v > 0 ? Pnl.Positive : v < 0 ? Pnl.Negative : Pnl.Neutral;
+    public string TotalRealizedPnLColor   => Pnl.Color(_totalRealizedPnL);
+    public string TotalUnrealizedPnLColor => Pnl.Color(_totalUnrealizedPnL);
+    public string TotalPnLColor           => Pnl.Color(_totalPnL);
 
     /// <summary>
     /// Totals do not update on their own. Call this after Items change or after any item's figures

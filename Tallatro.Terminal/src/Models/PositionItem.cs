@@ -130,13 +130,9 @@ public sealed class PositionItem : INotifyPropertyChanged
     public string UnrealizedPnLDisplay => _unrealizedPnL.ToString("+0.##;-0.##;0");
     public string TotalPnLDisplay      => _totalPnL.ToString("+0.##;-0.##;0");
 
-    public string RealizedPnLColor   => PnlColor(_realizedPnL);
-    public string UnrealizedPnLColor => PnlColor(_unrealizedPnL);
-    public string TotalPnLColor      => PnlColor(_totalPnL);
-
-    private static string PnlColor(decimal v) =>
-        v > 0 ? Pnl.Positive :
-        v < 0 ? Pnl.Negative : Pnl.Neutral;
+    public string RealizedPnLColor   => Pnl.Color(_realizedPnL);
+    public string UnrealizedPnLColor => Pnl.Color(_unrealizedPnL);
+    public string TotalPnLColor      => Pnl.Color(_totalPnL);
 
     // Для расчёта ср. цены (накопительные)
     public decimal TotalBuyCost  { get; set; }
